@@ -127,6 +127,7 @@ namespace SqlServerStandIn
 				using (client)
 				using (SqliteConnection database = this.OpenDatabase())
 				{
+					client.NoDelay = true;
 					NetworkStream stream = client.GetStream();
 					long transaction = 0;
 					while (true)
@@ -252,7 +253,13 @@ namespace SqlServerStandIn
 				if (exec.Success)
 				{
 					string[] parameters = this.Procedure(exec.Groups[1].Value, out sql);
-					MatchCollection literals = Regex.Matches(exec.Groups[2].Value, @"N?'((?:[^']|'')*)'|\b(NULL)\b|([-+]?\d+(?:\.\d+)?)", RegexOptions.IgnoreCase);
+					string literal = @"\s*(?:N?'((?:[^']|'')*)'|\b(NULL)\b|[-+]?\d+(?:\.\d+)?)\s*";
+					if (!Regex.IsMatch(exec.Groups[2].Value, "^(?:" + literal + "(?:," + literal + ")*)?;?\\s*$", RegexOptions.IgnoreCase))
+					{
+						// only literal arguments are understood; anything after them is refused, not skipped
+						throw new InvalidOperationException("Incorrect syntax near '" + exec.Groups[2].Value.Trim() + "'.");
+					}
+					MatchCollection literals = Regex.Matches(exec.Groups[2].Value, literal, RegexOptions.IgnoreCase);
 					for (int i = 0; i < parameters.Length; i++)
 					{
 						arguments[parameters[i]] = i >= literals.Count ? DBNull.Value
