@@ -21,7 +21,8 @@ namespace Bralerio.AppServices.Exception
 	}
 
 	/// <summary>
-	///		One error: its type, severity, permission, where it comes from and its message
+	///		One error. Its type filters it and its message tells the caller why; the severity,
+	///		permission and path that the DAL passes are not read by anything here.
 	/// </summary>
 	public class Error
 	{
@@ -30,9 +31,6 @@ namespace Bralerio.AppServices.Exception
 		public Error(ErrorTypes errorType, SeverityTypes severity, int permission, string path, string message)
 		{
 			this.ErrorType = errorType;
-			this.Severity = severity;
-			this.Permission = permission;
-			this.Path = path;
 			this.Message = message;
 		}
 
@@ -41,12 +39,6 @@ namespace Bralerio.AppServices.Exception
 		#region Public Properties
 
 		public ErrorTypes ErrorType { get; private set; }
-
-		public SeverityTypes Severity { get; private set; }
-
-		public int Permission { get; private set; }
-
-		public string Path { get; private set; }
 
 		public string Message { get; private set; }
 
