@@ -159,10 +159,6 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
         {
             bool retVal = false;
 
-            int rows = 0;
-
-            int count =  0;            
-
             string spSaveAgency = "";
 
             IDbTransaction trans = null;
@@ -291,13 +287,11 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
 
             string cmdText = "";
 
-            string errField = "";
-
             string errMsg = "";
 
             int permission = 0;
 
-            int errSeverity = 0;
+            SeverityTypes errSeverity = SeverityTypes.Info;
 
             string errPath = "";
 
@@ -322,16 +316,16 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
                     permission = 0;
                     // The error is stored as Warning type with Info severity. The filter below
                     // only looks at the Warning type.
-                    errSeverity = (int)SeverityTypes.Info;
+                    errSeverity = SeverityTypes.Info;
                     errPath = "Agency";
                     errMsg = "Agency has Policies.\n Delete Policies related to this Agency first.";
 
                     errMessages.Add(
-                            new Error(ErrorTypes.Warning, (SeverityTypes)errSeverity
+                            new Error(ErrorTypes.Warning, errSeverity
                             , permission, errPath, errMsg));
                 }
 
-                #endregion;
+                #endregion
 
                 // if it contains the error collection with error type and warning type, 
                 //then raise exception
@@ -388,7 +382,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
 
             // This uses the common database name, not the application one, because addresses live
             // there.
-            string spAddressSave = DBSettings.CommonDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spAddressSave"; ;
+            string spAddressSave = DBSettings.CommonDBName(this.dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spAddressSave";
 
             int addressId = 0;
 
