@@ -72,8 +72,8 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
         {
             try
             {
-                 Rider Rider = new Rider(this.dataLibrary);
-                return (Rider.GetMasterRow(RiderID));
+                Rider rider = new Rider(this.dataLibrary);
+                return (rider.GetMasterRow(RiderID));
  
             }
             catch
