@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Linq;
 
 namespace Bralerio.AppServices.Exception
 {
@@ -78,7 +79,7 @@ namespace Bralerio.AppServices.Exception
 	{
 		#region Constructors
 
-		public Exception(ErrorCollection errors) : base(string.Join("\n", System.Linq.Enumerable.Select(errors, error => error.Message)))
+		public Exception(ErrorCollection errors) : base(string.Join("\n", errors.Select(error => error.Message)))
 		{
 			this.Errors = errors;
 		}
